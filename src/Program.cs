@@ -111,9 +111,9 @@ namespace InFileReplace
 			try
 			{
 				int rc = 0;
-				// The backup is the source and the settings file is rewritten from it, so the
-				// backup must exist before this runs.
-				text = new StreamReader(file + ".bak");
+				// The file's current text is read first, so each rule applies on top of the ones
+				// before it; the backup made before the first rule keeps the original.
+				text = new StringReader(File.ReadAllText(file));
 				newText = new StreamWriter(file,false);
 				
 				String line;

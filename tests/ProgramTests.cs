@@ -80,13 +80,13 @@ namespace InFileReplace.Tests
 			String folder = Path.Combine(home, "nyx");
 			String bookmarks = Path.Combine(folder, "nyx-bookmarks.xml");
 			Directory.CreateDirectory(folder);
-			File.WriteAllText(bookmarks, "<B host=\"oldhost\"/>\n<C/>\n");
+			File.WriteAllText(bookmarks, "<B host=\"oldhost\" user=\"alice\"/>\n<C/>\n");
 
-			(int code, String output) = Run(Rules("<ArrayOfConfiguration>" + Rule("Bookmark", "oldhost", "newhost") + Rule("Profiles", "a", "b") + "</ArrayOfConfiguration>"));
+			(int code, String output) = Run(Rules("<ArrayOfConfiguration>" + Rule("Bookmark", "oldhost", "newhost") + Rule("Bookmark", "alice", "carol") + Rule("Profiles", "a", "b") + "</ArrayOfConfiguration>"));
 
 			Assert.Equal(0, code);
-			Assert.Equal("<B host=\"newhost\"/>\n<C/>\n", File.ReadAllText(bookmarks));
-			Assert.Equal("<B host=\"oldhost\"/>\n<C/>\n", File.ReadAllText(bookmarks + ".bak"));
+			Assert.Equal("<B host=\"newhost\" user=\"carol\"/>\n<C/>\n", File.ReadAllText(bookmarks));
+			Assert.Equal("<B host=\"oldhost\" user=\"alice\"/>\n<C/>\n", File.ReadAllText(bookmarks + ".bak"));
 			Assert.Single(Directory.GetFiles(folder, "*.bak"));
 			Assert.Contains("Sucessfully replaced: 1 lines edited.", output);
 			Assert.Contains("Skipping file...", output);
