@@ -32,12 +32,12 @@ namespace InFileReplace
 				// marks a normal finish.
 				ExitWithKeypress(2);
 			}
-			else if(!File.Exists(args[0].ToString()))
+			else if(!File.Exists(args[0]))
 			{
 				ErrorHandler("Configuration file not found...",true);
 			}
 
-			String cfgfile = args[0].ToString();
+			String cfgfile = args[0];
 			// A failed load ends the process inside DeSerialize, so config is set once this
 			// returns.
 			DeSerialize(cfgfile); // Loading Configuratio array...
@@ -99,7 +99,7 @@ namespace InFileReplace
 			}
 			catch(Exception e)
 			{
-				ErrorHandler("Error creating backupfile: \n" + e.Message.ToString(),false);
+				ErrorHandler("Error creating backupfile: \n" + e.Message,false);
 				return false;
 			}
 		}
@@ -136,7 +136,7 @@ namespace InFileReplace
 			{
 				// Fatal, so the process ends here; the finally block still closes both streams
 				// before Environment.Exit runs.
-				ErrorHandler("Error parsing/editing file: \n" + e.Message.ToString(),true);
+				ErrorHandler("Error parsing/editing file: \n" + e.Message,true);
 			}
 			finally
 			{
@@ -243,7 +243,7 @@ namespace InFileReplace
 
 			catch(Exception e)
 			{
-				ErrorHandler("Error loading Configuration:\n" + e.Message.ToString(),true);
+				ErrorHandler("Error loading Configuration:\n" + e.Message,true);
 			}
 			finally
 			{
